@@ -99,7 +99,7 @@ namespace Autodesk.Inventor.WebBrowserWV2
                 {
                     arguments = "--enable-logging --log-level=0 --log-net-log --enable-extension-activity ";
                 }
-                if(ModuleInterface.GetWebBrowserServiceProvider() is WV2ServiceProvider sp)
+                if(WebBrowser.ModuleInterface.GetWebBrowserServiceProvider() is WV2ServiceProvider sp)
                     arguments += sp.CommandLineArguments;
                 #region Handling
                 if (bAsyncInitialize)
