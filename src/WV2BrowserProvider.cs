@@ -628,7 +628,7 @@ namespace Autodesk.Inventor.WebBrowserWV2
         private void _Browser_BasicAuthenticationRequested(object sender, CoreWebView2BasicAuthenticationRequestedEventArgs args)
         {
             var uri = new Uri(args.Uri);
-            _safe_call(() => { Callback.GetAuthCredentials(uri.OriginalString, false, uri.Host, uri.Port, "", uri.Scheme, new WV2AuthCallback()); });
+            _safe_call(() => { Callback.GetAuthCredentials(uri.OriginalString, false, uri.Host, uri.Port, "", uri.Scheme, new WV2AuthCallback(args)); });
         }
         private void _Browser_DocumentTitleChanged(object sender, object e)
         {
@@ -675,6 +675,7 @@ namespace Autodesk.Inventor.WebBrowserWV2
 
         private void _Browser_NavigationStarting(object sender, CoreWebView2NavigationStartingEventArgs e)
         {
+            _cookies[e.NavigationId] = e.Uri;
         }
 
         private void _Browser_SourceChanged(object sender, CoreWebView2SourceChangedEventArgs e)

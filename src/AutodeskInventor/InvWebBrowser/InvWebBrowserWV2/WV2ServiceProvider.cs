@@ -34,7 +34,7 @@ namespace Autodesk.Inventor.WebBrowserWV2
             {
                 Type = type,
                 CachePath = this.CachePath,
-                Language = System.Threading.Thread.CurrentThread.Name,
+                Language = this.Locale,
                 EnableContextMenu = bEnableContextMenu,
                 HostObjectsAsSyncProxies = bHostObjectsAsSyncProxies
             };
