@@ -129,6 +129,8 @@ namespace Autodesk.Inventor.WebBrowserWV2
             _core.InstallCustomSchemes();
             _LoadContextMenuSetting();
             _RegisterAllJavascriptObjects();
+            _RegisterDefaultHostObject?.Invoke();
+            _core.Core.AddScriptToExecuteOnDocumentCreatedAsync("window.__internal__hostname__ = 'WebView2'");
 
             if (Callback != null)
             {
@@ -328,11 +330,12 @@ namespace Autodesk.Inventor.WebBrowserWV2
             {
                 _JavascriptsToExecute = new List<string>();
             }
-            _JavascriptsToExecute.Add(script);
             if(_core.Core != null)
             {
                 await _core.Core.ExecuteScriptAsync(script);
             }
+            else
+                _JavascriptsToExecute.Add(script);
         }
 
         public void ExecuteScriptAsync(string methodName, params object[] args)
@@ -439,6 +442,7 @@ namespace Autodesk.Inventor.WebBrowserWV2
                 if (isDefaultHostObject)
                 {
                     _JavascriptObjects["EventsHostObject"] = hostObject;
+                    _RegisterDefaultHostObject = () => _RegisterJavascriptObjectWithBuiltInHostObject(jsBindingName, hostObject);
                     if(_JavascriptsToExecute == null)
                     {
                         _JavascriptsToExecute = new List<string>();
@@ -747,6 +751,7 @@ namespace Autodesk.Inventor.WebBrowserWV2
         private WV2WrapperBase _core;
         private WV2BrowserProviderInitCtx _InitCtx;
         private Dictionary<string, object>? _JavascriptObjects;
+        private Action _RegisterDefaultHostObject;
         private LoadHandlerProxy _proxy;
         private static Dictionary<string, object> _StockJavascriptObjects = new()
         {

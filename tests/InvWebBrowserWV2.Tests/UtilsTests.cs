@@ -15,6 +15,7 @@ public class UtilsTests
 
         Assert.Equal(ErrorCodes.TIMED_OUT, CoreWebView2WebErrorStatus.Timeout.CoreWebView2WebErrorStatusToErrorCode());
         Assert.Equal(ErrorCodes.CONNECTION_FAILED, CoreWebView2WebErrorStatus.CannotConnect.CoreWebView2WebErrorStatusToErrorCode());
+        Assert.Equal(ErrorCodes.CONNECTION_FAILED, CoreWebView2WebErrorStatus.ServerUnreachable.CoreWebView2WebErrorStatusToErrorCode());
         Assert.Equal(ErrorCodes.UNKNOWN, ((CoreWebView2WebErrorStatus)999).CoreWebView2WebErrorStatusToErrorCode());
     }
 }

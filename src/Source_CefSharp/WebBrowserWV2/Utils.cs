@@ -37,7 +37,7 @@ internal static class Utils
             { CoreWebView2WebErrorStatus.ClientCertificateContainsErrors, ErrorCodes.BAD_SSL_CLIENT_AUTH_CERT },
             { CoreWebView2WebErrorStatus.CertificateRevoked, ErrorCodes.SSL_CERT_REVOKED },
             { CoreWebView2WebErrorStatus.CertificateIsInvalid, ErrorCodes.CERT_INVALID },
-            { CoreWebView2WebErrorStatus.ServerUnreachable, ErrorCodes.SSL_DATE_INVALID },
+            { CoreWebView2WebErrorStatus.ServerUnreachable, ErrorCodes.CONNECTION_FAILED },
             { CoreWebView2WebErrorStatus.Timeout, ErrorCodes.TIMED_OUT },
             { CoreWebView2WebErrorStatus.ErrorHttpInvalidServerResponse, ErrorCodes.INVALID_RESPONSE },
             { CoreWebView2WebErrorStatus.ConnectionAborted, ErrorCodes.CONNECTION_ABORTED },
