@@ -357,17 +357,17 @@ namespace Autodesk.Inventor.WebBrowserWV2
 
         public void InvokeJavascriptCallback(string callbackId, string value)
         {
-            WV2JavascriptCall.InvokeCallack(this, callbackId, value);
+            WV2JavascriptCall.InvokeCallback(this, callbackId, value);
         }
 
         public void InvokeJavascriptCallback(string callbackId, bool value)
         {
-            WV2JavascriptCall.InvokeCallack(this, callbackId, value);
+            WV2JavascriptCall.InvokeCallback(this, callbackId, value);
         }
 
         public void InvokeJavascriptCallback(string callbackId, int value)
         {
-            WV2JavascriptCall.InvokeCallack(this, callbackId, value);
+            WV2JavascriptCall.InvokeCallback(this, callbackId, value);
         }
 
         public void GoBack()

@@ -16,7 +16,7 @@ namespace Autodesk.Inventor.WebBrowserWV2
 
         public bool RespondCommandSuccess()
         {
-            string js = string.Format(_JSTempalte_InvokeCallback, _resolveId, "true");
+            string js = string.Format(_JSTemplate_InvokeCallback, _resolveId, "true");
             _browser.ExecuteScriptAsync(js);
             _Dispose();
             return true;
@@ -24,7 +24,7 @@ namespace Autodesk.Inventor.WebBrowserWV2
 
         public bool RespondFailed()
         {
-            string js = string.Format(_JSTempalte_InvokeCallback, _rejectId, "false");
+            string js = string.Format(_JSTemplate_InvokeCallback, _rejectId, "false");
             _browser.ExecuteScriptAsync(js);
             _Dispose();
             return true;
@@ -32,21 +32,21 @@ namespace Autodesk.Inventor.WebBrowserWV2
 
         public bool RespondQuery(string response)
         {
-            InvokeCallack(_browser, _resolveId, response);
+            InvokeCallback(_browser, _resolveId, response);
             _Dispose();
             return true;
         }
 
         public bool RespondQuery(bool response)
         {
-            InvokeCallack(_browser, _resolveId, response);
+            InvokeCallback(_browser, _resolveId, response);
             _Dispose();
             return true;
         }
 
         public bool RespondQuery(int response)
         {
-            InvokeCallack(_browser, _resolveId, response);
+            InvokeCallback(_browser, _resolveId, response);
             _Dispose();
             return true;
         }
@@ -62,23 +62,23 @@ namespace Autodesk.Inventor.WebBrowserWV2
         private string _rejectId;
 
         private static string _JSTemplate_RemoveCallbacks = "window.MessageDispatcherInterface.removeCallbacks('{0}', '{1}');";
-        private static string _JSTempalte_InvokeCallback = "window.MessageDispatcherInterface.invokeCallback('{0}', {1})";
+        private static string _JSTemplate_InvokeCallback = "window.MessageDispatcherInterface.invokeCallback('{0}', {1})";
 
-        public static void InvokeCallack(WV2BrowserProvider browser, string callbackId, string value)
+        public static void InvokeCallback(WV2BrowserProvider browser, string callbackId, string value)
         {
-            string js = string.Format(_JSTempalte_InvokeCallback, callbackId, string.Format("'{0}'", HttpUtility.JavaScriptStringEncode(value)));
+            string js = string.Format(_JSTemplate_InvokeCallback, callbackId, string.Format("'{0}'", HttpUtility.JavaScriptStringEncode(value)));
             browser.ExecuteScriptAsync(js);
         }
 
-        public static void InvokeCallack(WV2BrowserProvider browser, string callbackId, bool value)
+        public static void InvokeCallback(WV2BrowserProvider browser, string callbackId, bool value)
         {
-            string js = string.Format(_JSTempalte_InvokeCallback, callbackId, value ? "true" : "false");
+            string js = string.Format(_JSTemplate_InvokeCallback, callbackId, value ? "true" : "false");
             browser.ExecuteScriptAsync(js);
         }
 
-        public static void InvokeCallack(WV2BrowserProvider browser, string callbackId, int value)
+        public static void InvokeCallback(WV2BrowserProvider browser, string callbackId, int value)
         {
-            string js = string.Format(_JSTempalte_InvokeCallback, callbackId, value.ToString());
+            string js = string.Format(_JSTemplate_InvokeCallback, callbackId, value.ToString());
             browser.ExecuteScriptAsync(js);
         }
 
