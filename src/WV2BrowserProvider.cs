@@ -642,7 +642,7 @@ namespace Autodesk.Inventor.WebBrowserWV2
             }
         }
 
-        private Dictionary<ulong, string> _cookies = new ();
+        private Dictionary<ulong, string> _NavigationUrls = new ();
 
         private void _Browser_FrameNavigationCompleted(object sender, CoreWebView2NavigationCompletedEventArgs e)
         {
@@ -650,7 +650,7 @@ namespace Autodesk.Inventor.WebBrowserWV2
             if(_proxy != null)
             {
                 string url = "";
-                _cookies.TryGetValue(e.NavigationId, out url);
+                _NavigationUrls.TryGetValue(e.NavigationId, out url);
                 _proxy.Handler.OnFrameLoadEnd(_proxy.Ctrl, new()
                 {
                     Browser = _proxy.Ctrl,
@@ -662,7 +662,7 @@ namespace Autodesk.Inventor.WebBrowserWV2
 
         private void _Browser_FrameNavigationStarting(object sender, CoreWebView2NavigationStartingEventArgs e)
         {
-            _cookies[e.NavigationId] = e.Uri;
+            _NavigationUrls[e.NavigationId] = e.Uri;
             _safe_call(() => { Callback.OnFrameLoadStart(true); });
             if (_proxy != null)
             {
@@ -679,7 +679,7 @@ namespace Autodesk.Inventor.WebBrowserWV2
 
         private void _Browser_NavigationStarting(object sender, CoreWebView2NavigationStartingEventArgs e)
         {
-            _cookies[e.NavigationId] = e.Uri;
+            _NavigationUrls[e.NavigationId] = e.Uri;
         }
 
         private void _Browser_SourceChanged(object sender, CoreWebView2SourceChangedEventArgs e)
@@ -699,7 +699,7 @@ namespace Autodesk.Inventor.WebBrowserWV2
             else
             {
                 string url = "";
-                _ = _cookies.TryGetValue(e.NavigationId, out url);
+                _ = _NavigationUrls.TryGetValue(e.NavigationId, out url);
                 _safe_call(() => { Callback.OnLoadError(e.WebErrorStatus.ToString(), e.WebErrorStatus.ToString(), url); });
             }
             if (_proxy != null)
@@ -720,7 +720,7 @@ namespace Autodesk.Inventor.WebBrowserWV2
                 else
                 {
                     string url = "";
-                    _cookies.TryGetValue(e.NavigationId, out url);
+                    _NavigationUrls.TryGetValue(e.NavigationId, out url);
                     _safe_call(() => 
                     { _proxy.Handler.OnLoadError(_proxy.Ctrl, new ()
                         {

@@ -62,15 +62,15 @@ namespace Autodesk.Inventor.WebBrowserWV2
                 Uri uri = new Uri(e.Request.Uri);
 
                 string fileName = uri.AbsolutePath;
-                string schemeDataGUID = uri.Host;
+                string host = uri.Host;
 
                 // parse {id}.{data-GUID}
-                string[] schemeBits = schemeDataGUID.Split(new char[] { '.' }, 2);
-                schemeDataGUID = schemeBits[0];
-                string subDomain = schemeBits[1];
+                string[] schemeBits = host.Split(new char[] { '.' }, 2);
+                string schemeId = schemeBits[0];
+                string schemeDataGUID = schemeBits[1];
 
-                WV2CustomScheme s = WV2CustomSchemes.Find(schemeDataGUID.ToLower());
-                Stream stream = s.OnRequestedFilter(fileName, subDomain);
+                WV2CustomScheme s = WV2CustomSchemes.Find(schemeId.ToLower());
+                Stream stream = s.OnRequestedFilter(fileName, schemeDataGUID);
 
                 if (stream != null)
                 {

@@ -26,9 +26,9 @@ namespace Autodesk.Inventor.WebBrowserWV2
 
         public override void InstallWithin(Panel holder)
         {
-            var holderB = new WindowsFormsHost();
-            holder.Children.Add(holderB);
-            holderB.Child = _Browser;
+            var formsHost = new WindowsFormsHost();
+            holder.Children.Add(formsHost);
+            formsHost.Child = _Browser;
         }
 
         protected override void _InitializeCtx(WV2BrowserProviderInitCtx initCtx)
