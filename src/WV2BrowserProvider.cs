@@ -351,8 +351,7 @@ namespace Autodesk.Inventor.WebBrowserWV2
             }
             value = value.Trim(',');
             value += ")";
-            string scripts = methodName + value;
-            ExecuteScriptAsync(scripts);
+            ExecuteScriptAsync(methodName + value);
         }
 
         public void InvokeJavascriptCallback(string callbackId, string value)
@@ -699,7 +698,7 @@ namespace Autodesk.Inventor.WebBrowserWV2
             else
             {
                 string url = "";
-                _ = _NavigationUrls.TryGetValue(e.NavigationId, out url);
+                _NavigationUrls.TryGetValue(e.NavigationId, out url);
                 _safe_call(() => { Callback.OnLoadError(e.WebErrorStatus.ToString(), e.WebErrorStatus.ToString(), url); });
             }
             if (_proxy != null)
@@ -750,7 +749,7 @@ namespace Autodesk.Inventor.WebBrowserWV2
         private bool _disposedValue;
         private WV2WrapperBase _core;
         private WV2BrowserProviderInitCtx _InitCtx;
-        private Dictionary<string, object>? _JavascriptObjects;
+        private Dictionary<string, object> _JavascriptObjects;
         private Action _RegisterDefaultHostObject;
         private LoadHandlerProxy _proxy;
         private static Dictionary<string, object> _StockJavascriptObjects = new()

@@ -17,8 +17,6 @@ public class CefSharpBridge
     {
         public bool BindObjectAsync(string name)
         {
-            bool retVal = true;
-
-            return retVal;
+            return true;
         }
     }

@@ -21,9 +21,7 @@ namespace Autodesk.Inventor.WebBrowserWV2
 
         public string BuildURL(string fileName, string schemeData)
         {
-            string _guid = _EncodeSchemeData(schemeData);
-
-            return string.Format("{0}{1}.{2}/{3}", WV2CustomSchemes.PROTOCOL_STRING, Id, _guid, fileName);
+            return string.Format("{0}{1}.{2}/{3}", WV2CustomSchemes.PROTOCOL_STRING, Id, _EncodeSchemeData(schemeData), fileName);
         }
 
         private string _EncodeSchemeData(string schemeData)

@@ -22,8 +22,7 @@ namespace Autodesk.Inventor.WebBrowserWV2
         {
             foreach (var scheme in schemes)
             {
-                WV2CustomScheme _scheme = new WV2CustomScheme(scheme);
-                _AllSchemes.Add(_scheme);
+                _AllSchemes.Add(new WV2CustomScheme(scheme));
             }
         }
 
@@ -77,8 +76,7 @@ namespace Autodesk.Inventor.WebBrowserWV2
                     string header = "Content-Type: " + GetMimeType(fileName);
                     try
                     {
-                        var per = "\nAccess-Control-Allow-Origin: " + e.Request.Headers.GetHeader("Origin");
-                        header += per;
+                        header += "\nAccess-Control-Allow-Origin: " + e.Request.Headers.GetHeader("Origin");
                     }
                     catch
                     {
