@@ -53,11 +53,3 @@ public enum ErrorCodes
     AUTHENTICATION_FAILED,
     APP_FWK_PROXY_AUTH_ON_REDIRECT
 }
-
-public static class MimeUtility
-{
-    public static string GetMineType(string fileName)
-    {
-        return System.Web.MimeMapping.GetMimeMapping(fileName);
-    }
-}

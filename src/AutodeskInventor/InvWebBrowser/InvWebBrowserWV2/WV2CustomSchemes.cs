@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Web;
 
 using Microsoft.Web.WebView2.Core;
 
@@ -101,7 +102,7 @@ namespace Autodesk.Inventor.WebBrowserWV2
             {
                 return "image/svg+xml";
             }
-            return MimeUtility.GetMineType(filename);
+            return MimeMapping.GetMimeMapping(filename);
         }
 
         private static List<WV2CustomScheme> _AllSchemes = new List<WV2CustomScheme>();
